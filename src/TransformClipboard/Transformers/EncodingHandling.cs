@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace TransformClipboard.Transformers
+{
+    public class ToJavaMultiLineString : TextTransformerBase
+    {
+        public ToJavaMultiLineString() :
+            base("CODE_JAVA", "Text To Java Multi Line String", "Multi Line text to java concatenated string")
+        {
+        }
+
+        public override void Transform(ref string str)
+        {
+            // Backslashes must be doubled before quotes are escaped, otherwise the backslash added
+            // in front of each quote would itself be doubled. Empty lines are dropped by the
+            // split.
+            string[] pieces = str.Replace("\\", "\\\\").Replace("\"", "\\\"")
+                .Split(new string[] { Environment.NewLine, "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
+
+            // Each line becomes a quoted piece joined with " + nl + ", so "a\r\nb" yields "a" + nl
+            // + "b" inside one Java statement.
+            str = $@"
+final String nl = System.lineSeparator();
+String text = ""{String.Join("\"" + Environment.NewLine + " + nl + \"", pieces)}"";";
+        }
+    }
+
+    public class FromJavaMultiLineString : TextTransformerBase
+    {
+        public FromJavaMultiLineString() :
+            base("CODE_JAVA", "From Java Multi Line String", "Multi Line Java text to normal text")
+        {
+        }
+
+        public override void Transform(ref string str)
+        {
+            // Escaped quotes and backslashes are restored first; embedded \n, \r and \t escapes
+            // become single spaces rather than real line breaks.
+            string[] pieces = str.Replace(@"\""", @"""").Replace(@"\\", @"\").Replace(@"\n", " ").Replace(@"\r", " ").Replace(@"\t", " ")
+                .Split(new string[] { Environment.NewLine, "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
+
+            // Greedy match from the first to the last quote on a line, so text outside the quotes
+            // (such as + nl +) is dropped and lines without quotes are skipped.
+            Regex re = new Regex(@"\""(.*)\""");
+            StringBuilder builder = new StringBuilder();
+            foreach (string piece in pieces)
+            {
+                Match match = re.Match(piece);
+                if (match.Success && match.Groups.Count > 0)
+                {
+                    builder.AppendLine(match.Groups[1].Value);
+                }
+            }
+
+            str = builder.ToString();
+        }
+    }
+}

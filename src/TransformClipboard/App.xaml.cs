@@ -28,7 +28,7 @@ namespace TransformClipboard
             // shown.
             if (args != null && args.Length > 1)
             {
-                var VM = new MainWindowVM(withEventLog: false);
+                var VM = new MainWindowVM(debugMode: false);
                 if (VM.AutoSelect(args.Skip(1)))
                 {
                     NoShow = true;

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Web;
 using System.IO;
 using Toolkit;
-using Toolkit.Extensions;
 using System.Threading;
 
 namespace TransformClipboard

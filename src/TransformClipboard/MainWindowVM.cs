@@ -11,7 +11,6 @@ using System.Windows;
 using System.Text;
 using System.Threading;
 using Toolkit;
-using TransformClipboard.TextTransformerFramework;
 using ClipboardAssist;
 using Timer = System.Timers.Timer;
 
@@ -416,7 +415,7 @@ Do you want to perform a <b>batch transformation</b> using the <b>currently sele
 </ul>",
                     fullFilePaths.Length
                 );
-                var newButton = new ConfirmationModalAction("New File", true, detail: "Create a new file for each transformed file.");
+                var newButton = new ConfirmationModalAction("New File", true, null, null, "Create a new file for each transformed file.");
                 var updateButton = new ConfirmationModalAction("Overwrite", true, System.Windows.Media.Colors.DarkRed, System.Windows.Media.Colors.LightPink, "Overwrite your source file(s)");
                 var newOrUpdateResult = ConfirmationModal.ShowHTMLModal(parent, "Confirm Batch Transform?", message, newButton, updateButton, ConfirmationModalAction.Cancel);
                 // Overwrite needs a second confirmation. New File, Cancel and any non-forward

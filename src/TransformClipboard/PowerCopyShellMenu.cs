@@ -89,7 +89,7 @@ namespace TransformClipboard
 				rootMenu.Image = Tools.AppSmallIcon.ToBitmap();
 			}
 
-			var VM = new MainWindowVM(withEventLog: false);
+			var VM = new MainWindowVM(debugMode: false);
 			// Each item's closure captures its own tt and shares the one VM.
 			foreach (var tt in VM.FavoriateTransformers(8))
 			{

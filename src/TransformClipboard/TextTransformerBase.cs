@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using SharpShell.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -223,7 +222,7 @@ namespace TransformClipboard
         return null;
       }
 
-      var txr = serializer.Deserialize(fi);
+      var txr = serializer.Deserialize(fi, null);
 
       if (txr != null)
       {

@@ -167,7 +167,7 @@ namespace TransformClipboard.Transformers
         }
 
         static readonly string NL = Environment.NewLine;
-        static readonly string TAB = TransformClipboard.Toolkit.SqlUtil.TAB;
+        static readonly string TAB = Toolkit.SqlUtil.TAB;
 
         static readonly string[] KW_UPPER = new string[]{
             "AS"

@@ -122,10 +122,12 @@ namespace Toolkit
 
         public void Debug(string message, params object[] args)
         {
+            Alert(AlertType.Debug, message, args);
         }   //  func: Debug
 
         public static void DebugStatic(string message, params object[] args)
         {
+            AlertStatic(AlertType.Debug, message, args);
         }
 
         public void Info(string message, params object[] args)
@@ -150,6 +152,7 @@ namespace Toolkit
 
         public void IgnoreException(Exception ex)
         {
+            Debug(ex.ToString());
         }   //  func: IgnoreException
 
         public void Alert(AlertType alertType, string message, params object[] args)

@@ -26,12 +26,13 @@ namespace Toolkit
 			{
 				if (m.Success)
 				{
-					// Replace swaps every copy of the matched text, so repeated identical text
-					// shares one placeholder and the following entry is never referenced.
-					str = str.Replace(m.Value, "{" + ret.Count + "}");
-					// The stored line comment is trimmed, so the whitespace before it is not
+					// Only the comment, group 1, is hidden. Replace swaps every copy of it, so
+					// repeated identical text shares one placeholder and the following entry is
+					// never referenced.
+					str = str.Replace(m.Groups[1].Value, "{" + ret.Count + "}");
+					// The stored comment is trimmed, so whitespace after it, such as a CR, is not
 					// restored.
-					ret.Add(m.Value.Trim());
+					ret.Add(m.Groups[1].Value.Trim());
 				}
 			}
 
@@ -50,8 +51,8 @@ namespace Toolkit
 
 		public static readonly Regex RE_QUOTED_TEXT = new Regex(@"(['""]|/\*)(.*?)(['""]|\*/)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 		/// <summary>
-		/// The greedy ".*" leaves the capture at the last "--" on a line, while the whole match,
-		/// which Replace uses, is the entire line.
+		/// The greedy ".*" leaves the capture, which is what gets hidden, at the last "--" on a
+		/// line; the whole match is the entire line.
 		/// </summary>
 		public static readonly Regex RE_SINGLE_LINE_COMMENT = new Regex(@".*(--.*)$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
 

@@ -334,7 +334,7 @@ namespace TransformClipboard
                     (
                         transformer.IsTransformerVisible
                         && (transformer.Transformer.SourceFile != null)
-                        && transformerNamesToSelect.Contains(Path.GetFileName(transformer.Transformer.SourceFile).ToLower().Trim())
+                        && transformerNamesToSelect.Contains(Path.GetFileNameWithoutExtension(transformer.Transformer.SourceFile).ToLower().Trim())
                     )
                     {
                         transformer.IsSelected = true;
@@ -418,9 +418,13 @@ Do you want to perform a <b>batch transformation</b> using the <b>currently sele
                 var newButton = new ConfirmationModalAction("New File", true, null, null, "Create a new file for each transformed file.");
                 var updateButton = new ConfirmationModalAction("Overwrite", true, System.Windows.Media.Colors.DarkRed, System.Windows.Media.Colors.LightPink, "Overwrite your source file(s)");
                 var newOrUpdateResult = ConfirmationModal.ShowHTMLModal(parent, "Confirm Batch Transform?", message, newButton, updateButton, ConfirmationModalAction.Cancel);
-                // Overwrite needs a second confirmation. New File, Cancel and any non-forward
-                // result fall through without it, leaving the flag true.
-                if (newOrUpdateResult.IsForward && (newOrUpdateResult == updateButton))
+                // Cancel, or closing the dialog, takes no action. Overwrite needs a second
+                // confirmation; New File goes on without it, leaving the flag true.
+                if (!newOrUpdateResult.IsForward)
+                {
+                    return;
+                }
+                if (newOrUpdateResult == updateButton)
                 {
                     message
                     = @"
@@ -724,20 +728,18 @@ If you choose to have no backup, click ""Overwrite"" to you continue at your own
                 return false;
             }
             // Names are hashed so they match transformers the same way favourites and shortcuts
-            // do, through Hash.
+            // do, through Hash. They are selected in the order given, so SelectOrder, which
+            // Transform sorts by, follows the names. Only the first row of a hash is selected, so
+            // a transformer also listed as a favourite runs once.
             string[] hashes = (from s in transformer_names select TextTransformerBase.GetHash(s)).ToArray();
-            foreach (var lb in this.Transformers)
+            foreach (var hash in hashes)
             {
-                var transformer = lb.Transformer;
-                if (transformer == null)
-                {
-                    continue;
-                }
-                if (hashes.Contains(transformer.Hash))
+                var lb = this.Transformers.FirstOrDefault(t => t.Transformer != null && t.Transformer.Hash == hash);
+                if (lb != null)
                 {
                     lb.IsSelected = true;
                     b = true;
-                    Debug("Auto Selected: {0}", transformer.Name);
+                    Debug("Auto Selected: {0}", lb.Transformer.Name);
                 }
             }
             return b;

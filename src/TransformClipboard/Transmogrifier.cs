@@ -456,7 +456,7 @@ namespace TransformClipboard
 			{
 				Debug("Applying Mask: \"{0}\".", mask);
 
-				var firstPassCounters = Regex.Matches(mask, @"(\{\d+.*\})");
+				var firstPassCounters = Regex.Matches(mask, @"(\{\d+.*?\})");
 				// All braces are doubled so literal braces survive string.Format, then each
 				// placeholder match is restored. For example "a{0}b{x}" becomes "a{0}b{{x}}" and
 				// formats "Q" to "aQb{x}".

@@ -31,16 +31,16 @@ namespace TransformClipboard.Transformers
             if (string.IsNullOrWhiteSpace(sql)) return;
 
             int replace_pos = 0;
-            int q_pos = -1;
+            int q_pos = 0;
             string r = "";
             do
             {
-                q_pos = sql.IndexOf('?');
+                // The search goes on from after the last inserted value, so a ? inside a value is
+                // never replaced.
+                q_pos = sql.IndexOf('?', q_pos + r.Length);
                 if (q_pos >= 0)
                 {
                     // Each ? takes the next value in order, and NULL is used once values run out.
-                    // Inserted values are never rescanned, because ? is searched for before
-                    // replacement.
                     r = replace_pos < replacers.Length ? replacers[replace_pos] : "NULL";
                     sql = sql.Remove(q_pos, 1);
                     sql = sql.Insert(q_pos, r);

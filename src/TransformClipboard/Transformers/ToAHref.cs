@@ -60,7 +60,7 @@ namespace TransformClipboard.Transformers
         }
 
         public ToAHrefSimple() :
-            base("WEB", "To <A HREF> Tag", "Assuming the input is a URL, create an anchor tag that can be pasted into a page.")
+            base("WEB", "To <A HREF> Tag (Simple)", "Assuming the input is a URL, create an anchor tag that can be pasted into a page.")
         {
         }
 

@@ -1,4 +1,4 @@
-using TransformClipboard;
+using System;
 using Xunit;
 
 namespace TransformClipboard.Tests
@@ -10,6 +10,43 @@ namespace TransformClipboard.Tests
         {
             Assert.Equal("A_B", Tools.NormalizeString("  a-b!"));
             Assert.Equal("WEB_TO_A_HREF_TAG", Tools.NormalizeString("WEB_To <A HREF> Tag"));
+            Assert.Equal("", Tools.NormalizeString(null));
+        }
+
+        [Fact]
+        public void UnescapePseudoEscapeSequencesOnlyWhenEnabled()
+        {
+            Assert.Equal("a\tb" + Environment.NewLine + "c\nd\r\\x", Tools.UnescapePseudoEscapeSequences(@"a\tb\lc\nd\r\x", true));
+            Assert.Equal(@"a\tb", Tools.UnescapePseudoEscapeSequences(@"a\tb", false));
+            Assert.Equal("", Tools.UnescapePseudoEscapeSequences(null, false));
+        }
+
+        [Fact]
+        public void AppSettingsFallBackToTheirDefaults()
+        {
+            Assert.Equal(42, Tools.GetAppSettingInt("TEST_INT", 1));
+            Assert.Equal(1, Tools.GetAppSettingInt("TEST_BAD_INT", 1));
+            Assert.Equal(1, Tools.GetAppSettingInt("TEST_MISSING", 1));
+
+            Assert.True(Tools.GetAppSettingBool("TEST_BOOL", false));
+            Assert.True(Tools.GetAppSettingBool("TEST_BAD_BOOL", true));
+            Assert.False(Tools.GetAppSettingBool("TEST_MISSING", false));
+
+            Assert.Equal(new[] { "a", "b", "c", "d" }, Tools.GetAppSettingList("TEST_LIST"));
+            Assert.Empty(Tools.GetAppSettingList("TEST_MISSING"));
+        }
+
+        [Fact]
+        public void ToBoolNullableKnowsItsWords()
+        {
+            Assert.True(Tools.ToBoolNullable(" Y "));
+            Assert.True(Tools.ToBoolNullable("on"));
+            Assert.True(Tools.ToBoolNullable(true));
+            Assert.False(Tools.ToBoolNullable("False"));
+            Assert.False(Tools.ToBoolNullable("0"));
+            Assert.Null(Tools.ToBoolNullable("maybe"));
+            Assert.Null(Tools.ToBoolNullable(""));
+            Assert.Null(Tools.ToBoolNullable(null));
         }
     }
 }

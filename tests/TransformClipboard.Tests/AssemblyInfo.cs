@@ -1,0 +1,4 @@
+using Xunit;
+
+// Alerter.StaticAlerter and TempFileManager.Instance are shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]

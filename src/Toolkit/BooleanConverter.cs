@@ -9,14 +9,14 @@ namespace Toolkit
 	/// </summary>
 	public class BooleanConverter<T> : IValueConverter
 	{
+		private readonly T True;
+		private readonly T False;
+
 		public BooleanConverter(T trueValue, T falseValue)
 		{
 			True = trueValue;
 			False = falseValue;
 		}
-
-		public T True { get; set; }
-		public T False { get; set; }
 
 		public virtual object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{

@@ -48,5 +48,14 @@ namespace TransformClipboard.Tests
             Assert.Null(Tools.ToBoolNullable(""));
             Assert.Null(Tools.ToBoolNullable(null));
         }
+
+        [Fact]
+        public void CompileDateIsTheDayTheAssemblyWasBuilt()
+        {
+            var assembly = typeof(Tools).Assembly;
+            var written = System.IO.File.GetLastWriteTime(assembly.Location);
+            var compiled = Tools.GetCodeCompileDate(assembly, default(DateTime));
+            Assert.InRange(compiled, written.AddDays(-1), written.AddDays(1));
+        }
     }
 }

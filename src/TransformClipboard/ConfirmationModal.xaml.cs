@@ -28,13 +28,13 @@ namespace TransformClipboard
 
             ;
             AddButtons(buttons);
-            // Plain text is turned into HTML: a blank line (two newlines) becomes a paragraph
-            // break and any remaining newline, CR or LF a line break. The double newline must be
-            // replaced before the single one.
+            // Plain text is turned into HTML: its markup characters are encoded, a blank line (two
+            // newlines) becomes a paragraph break and any remaining newline, CR or LF a line
+            // break. The double newline must be replaced before the single one.
             if (!MessageIsHTML)
             {
                 var endline = Environment.NewLine;
-                message = (message ?? "").Replace(endline + endline, "<p/>").Replace(endline, "<br/>").Replace("\r", "<br/>").Replace("\n", "<br/>");
+                message = System.Net.WebUtility.HtmlEncode(message ?? "").Replace(endline + endline, "<p/>").Replace(endline, "<br/>").Replace("\r", "<br/>").Replace("\n", "<br/>");
             }
 
             MessageHTML = message;

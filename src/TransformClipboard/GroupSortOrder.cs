@@ -137,6 +137,7 @@ namespace TransformClipboard
         }
 
         private static Dictionary<string, GroupSortOrder> _cache = new Dictionary<string, GroupSortOrder>();
+        private static bool _fileLoaded = false;
         public static GroupSortOrder GetByCode(string code)
         {
             // Blank codes map to the shared unknown group and are never cached.
@@ -144,12 +145,17 @@ namespace TransformClipboard
             {
                 return UNKNOWN_GROUP;
             }
-            // The file is loaded only while the cache is empty.
-            if (_cache == null || _cache.Count == 0)
+            // The file is loaded on the first lookup by code; system groups made before it are
+            // kept.
+            if (!_fileLoaded)
             {
                 lock(_cache)
                 {
-                    _cache = LoadFromFile(new FileInfo(Tools.GetAppRelativePath("./Transformers/Groups.xml")));
+                    var loaded = LoadFromFile(new FileInfo(Tools.GetAppRelativePath("./Transformers/Groups.xml")));
+                    foreach (var pair in _cache)
+                        loaded[pair.Key] = pair.Value;
+                    _cache = loaded;
+                    _fileLoaded = true;
                 }
             }
 

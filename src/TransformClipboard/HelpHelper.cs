@@ -147,7 +147,7 @@ namespace TransformClipboard
 				VM.IgnoreException(ex);
 			}
 
-			ret = ret.Replace("<!-- DISPLAY NOFRILLS -->", "display: none;");
+			ret = ret.Replace("<!-- DISPLAY NOFRILLS -->", VM.DebugAndFrillsMode ? "" : "display: none;");
 
 			return ret.
 				Replace("<!-- VERSION -->", version).

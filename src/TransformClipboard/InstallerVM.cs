@@ -110,8 +110,8 @@ namespace TransformClipboard
             
             // The attempt counter is passed by ref and shared with the recursive call below. All
             // nested passes together make at most three tries, and each failed try is followed by
-            // a three-second wait.
-            while (attempts-- > 0)
+            // a three-second wait. The passes end once the folder itself is gone.
+            while (attempts-- > 0 && Directory.Exists(folder))
             {
                 try
                 {
@@ -137,6 +137,11 @@ namespace TransformClipboard
                         {
                             Directory.Delete(subFolder, true);
                         }
+                    }
+                    // The folder itself goes too once nothing is left in it.
+                    if (Directory.GetFileSystemEntries(folder).Length == 0)
+                    {
+                        Directory.Delete(folder);
                     }
                     Log("Deleted successfully.");
                     this.AggressiveDelete(folder, ignoreExtensions, ref attempts);
@@ -283,7 +288,7 @@ namespace TransformClipboard
                             {
                                 if (w.LocationURL.ToLower().Contains("file:///") || w.LocationURL.Contains(":\\"))
                                 {
-                                    var path = System.Web.HttpUtility.UrlDecode(w.LocationURL.Remove(0, 8)).Replace("/", "\\");
+                                    var path = w.LocationURL.Contains(":\\") ? w.LocationURL : Uri.UnescapeDataString(w.LocationURL.Remove(0, 8)).Replace("/", "\\");
                                     paths.Add(path);
                                     Log("Found Opened Window: \"{0}\"", path);
                                 }
@@ -365,7 +370,8 @@ namespace TransformClipboard
                 FileUtils.TryDelete(file);
             }
 
-            result = RegAsm(Path.Combine(TargetFolder, ASSEMBLY_NAME), true);
+            // A failed copy still counts; the uninstall above leaves kept files behind by design.
+            result = RegAsm(Path.Combine(TargetFolder, ASSEMBLY_NAME), true) && rc != 0;
 
             StartExplorer();
             Log("Done installing.");
@@ -494,9 +500,18 @@ namespace TransformClipboard
             info.Verb = "runas";
             info.WindowStyle = ProcessWindowStyle.Hidden;
             info.WorkingDirectory = Path.GetDirectoryName(app);
-            var process = Process.Start(info);
+            try
+            {
+                var process = Process.Start(info);
 
-            return process.WaitForExit(WAIT_MS);
+                return process.WaitForExit(WAIT_MS);
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // Declining the elevation prompt cancels the start.
+                Alerter.DebugStatic(ex.Message);
+                return false;
+            }
         }
     }
 }

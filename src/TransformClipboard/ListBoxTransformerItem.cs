@@ -73,7 +73,8 @@ namespace TransformClipboard
 					// Deselecting resets SelectOrder to zero.
 					SelectOrder = value ? ++CURRENT_SELECT_ORDER : 0;
 
-					OnPropertyChanged("IsSelected");
+					// Selection keeps a filtered row shown, so its visibility changes with it.
+					OnPropertyChanged("IsSelected", nameof(IsVisible), nameof(IsTransformerVisible));
 					OnSelectChange?.Invoke(this, new PropertyStateChangeEventArgs<bool>(nameof(IsSelected), value, origValue));
 				}
 			}

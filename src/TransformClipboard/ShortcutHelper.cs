@@ -61,11 +61,10 @@ namespace TransformClipboard
         // Strips a trailing ".lnk" in any case, so "Foo.LNK" is saved as "Foo.lnk" and not as
         // "Foo.LNK.lnk".
         if (name.ToLower().EndsWith(".lnk")) { name = name.Substring(0, name.Length - 4); }
-        // A name that is empty, or that was only ".lnk", falls back to a timestamped name.
-        // DateTime.Now can contain characters such as ':' that are not valid in file names, in
-        // which case Save fails and the result is empty.
+        // A name that is empty, or that was only ".lnk", falls back to a timestamped name, written
+        // without the separators that file names cannot hold.
         if (string.IsNullOrEmpty(name))
-        { name = $"Shortcut to { Path.GetFileNameWithoutExtension(full_target)} at {DateTime.Now}"; }
+        { name = $"Shortcut to { Path.GetFileNameWithoutExtension(full_target)} at {DateTime.Now:yyyy-MM-dd HH.mm.ss}"; }
 
         var link = (IShellLink)new ShellLink();
         link.SetPath(full_target);
@@ -123,12 +122,12 @@ namespace TransformClipboard
       if (args != null && args.Any())
       {
         // Underscores count as spaces, so "a_b" becomes "a b" and is then reduced to "AB".
-        // Consecutive spaces yield an empty word, and [0] then throws, which escapes this method.
+        // Consecutive, leading or trailing spaces yield no empty word.
         sname += " " +
           string.Join(" ",
                       args.Select(s => s.Trim('"').Replace("_", " "))
                           .Select(s => s.Contains(" ")
-                                    ? string.Join("", s.Split(' ').Select(ss => ss.ToUpper()[0]))
+                                    ? string.Join("", s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(ss => ss.ToUpper()[0]))
                                     : s));
       }
       return ShortcutHelper.CreateShortcut(

@@ -326,8 +326,8 @@ namespace TransformClipboard
     {
       lock (LOCK_OBJECT)
       {
-        // An empty list counts as not loaded. This lets ClearCache, which empties the list, force
-        // a rebuild.
+        // An empty list counts as not loaded, as does the null list that ClearCache leaves, which
+        // forces a rebuild.
         if (_AllTransformers == null || !_AllTransformers.Any())
         {
           var fullList = new List<TextTransformerBase>();
@@ -358,8 +358,9 @@ namespace TransformClipboard
             }
           }
         }
+        // Read inside the lock, so a reset on another thread cannot hand back null.
+        return _AllTransformers;
       }
-      return _AllTransformers;
     }
 
     public static bool AddTransmogrifier(string fullFilePath, Toolkit.Alerter alerter)
@@ -383,9 +384,8 @@ namespace TransformClipboard
         // it is loaded on the next list request.
         File.Copy(fullFilePath, Path.Combine(dir, Path.GetFileName(fullFilePath)), true);
 
-        // This is set outside LOCK_OBJECT, so a load running at the same time can still return the
-        // old list.
-        _AllTransformers = null; // Force load reset -- The next load request will refresh the list.
+        // This waits for a load running at the same time, so the reset is not lost to it.
+        lock (LOCK_OBJECT) { _AllTransformers = null; } // Force load reset -- The next load request will refresh the list.
 
         return true;
       }
@@ -419,10 +419,8 @@ namespace TransformClipboard
 
     public static void ClearCache()
     {
-      if (_AllTransformers != null)
-      {
-        _AllTransformers.Clear();
-      }
+      // The list is dropped, not emptied, so a reader enumerating it keeps a whole list.
+      lock (LOCK_OBJECT) { _AllTransformers = null; }
     }
 
     public override string ToString()

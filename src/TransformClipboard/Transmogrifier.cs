@@ -524,7 +524,10 @@ namespace TransformClipboard
 				using (XmlWriter outputWriter = output.CreateWriter())
 				{
 					XslCompiledTransform xslt = new XslCompiledTransform();
-					xslt.Load(XmlReader.Create(absXSLPath));
+					using (XmlReader xslReader = XmlReader.Create(absXSLPath))
+					{
+						xslt.Load(xslReader);
+					}
 
 					XDocument doc = XDocument.Parse(str);
 

@@ -113,19 +113,16 @@ namespace TransformClipboard.Transformers
                     foreach (var s in find)
                         str = str.Replace(s, string.Empty);
                     return;
+                // Trimming takes the characters of every find entry at once, so the ends are
+                // cleared whatever order their characters stand in.
                 case CharReplaceMode.Trim_Start:
-                    foreach (var s in find)
-                        str = str.TrimStart(s.ToCharArray());
+                    str = str.TrimStart(find.SelectMany(s => s.ToCharArray()).ToArray());
                     return;
                 case CharReplaceMode.Trim_End:
-                    foreach (var s in find)
-                        str = str.TrimEnd(s.ToCharArray());
+                    str = str.TrimEnd(find.SelectMany(s => s.ToCharArray()).ToArray());
                     return;
                 case CharReplaceMode.Trim_Both:
-                    // Trimming runs once per find entry, so a character from an earlier entry
-                    // exposed by a later trim is not trimmed again.
-                    foreach (var s in find)
-                        str = str.Trim(s.ToCharArray());
+                    str = str.Trim(find.SelectMany(s => s.ToCharArray()).ToArray());
                     return;
             }
         }

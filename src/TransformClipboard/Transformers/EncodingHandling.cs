@@ -37,9 +37,10 @@ String text = ""{String.Join("\"" + Environment.NewLine + " + nl + \"", pieces)}
 
         public override void Transform(ref string str)
         {
-            // Escaped quotes and backslashes are restored first; embedded \n, \r and \t escapes
-            // become single spaces rather than real line breaks.
-            string[] pieces = str.Replace(@"\""", @"""").Replace(@"\\", @"\").Replace(@"\n", " ").Replace(@"\r", " ").Replace(@"\t", " ")
+            // Escapes are read in one pass, so an escaped backslash never starts another escape.
+            // Quotes and backslashes are restored; embedded \n, \r and \t escapes become single
+            // spaces rather than real line breaks.
+            string[] pieces = Regex.Replace(str, @"\\([""\\nrt])", m => "nrt".Contains(m.Groups[1].Value) ? " " : m.Groups[1].Value)
                 .Split(new string[] { Environment.NewLine, "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
 
             // Greedy match from the first to the last quote on a line, so text outside the quotes

@@ -47,9 +47,9 @@ namespace TransformClipboard.Transformers
             var split = str.Replace("'", "''").Split(NEWLINE_SPLIT, StringSplitOptions.None);
             if (split.Length == 0) return;
             // Blank headers become COL1, COL2 and so on; the counter only advances for blank
-            // headers.
+            // headers. Names keep their single quotes and escape a closing bracket.
             var headers = split[0].Split('\t').Select(s => string.Format("[{0}]",
-                !string.IsNullOrEmpty(s) ? s.Trim() : string.Format("COL{0}", ++insert_count)
+                !string.IsNullOrEmpty(s) ? s.Trim().Replace("''", "'").Replace("]", "]]") : string.Format("COL{0}", ++insert_count)
                 )).ToArray();
 
             var hcount = headers.Count();
@@ -83,7 +83,7 @@ namespace TransformClipboard.Transformers
 
             // Rows whose tab count differs from the header are silently skipped, and so are blank
             // lines.
-            foreach (var row in split.Skip(1).Where(itm => itm.Split('\t').Count() == hcount))
+            foreach (var row in split.Skip(1).Where(itm => itm.Length > 0 && itm.Split('\t').Count() == hcount))
             {
                 sql.AppendFormat("\r\n    UNION ALL SELECT {0}", col_sep);
                 sql.Append(string.Join(column_selector_tmpl, row.Split('\t').Select(s => string.Format("{1}{1}'{0}'", s, cell_sep))));

@@ -52,7 +52,8 @@ namespace TransformClipboard.Transformers
                     var ws = ln.Trim();
 
                     if (spaceAlreadyRendered) sb.AppendLine("");
-                    if (KW_LINE_BEFORE_INDENTED.Any(item => ws.ToUpper().StartsWith(item)))
+                    // Whole words only, so ORDER BY is not taken for OR.
+                    if (KW_LINE_BEFORE_INDENTED.Any(item => Regex.IsMatch(ws, "^" + item + @"\b", RegexOptions.IgnoreCase)))
                     {
                         sb.Append(TAB);
                         // THEN gets a second tab so it sits deeper than WHEN.

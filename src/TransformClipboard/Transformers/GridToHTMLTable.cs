@@ -82,12 +82,12 @@ There were errors formatting your results.  This is usually because the input da
             }
 
             string clipboardForm = @"Version:0.9
-StartHTML:{0}
-EndHTML:{1}
-StartFragment:{2}
-EndFragment:{3}
-StartSelection:{2}
-EndSelection:{3}
+StartHTML:{0:D10}
+EndHTML:{1:D10}
+StartFragment:{2:D10}
+EndFragment:{3:D10}
+StartSelection:{2:D10}
+EndSelection:{3:D10}
 ";
 
             string html = @"
@@ -103,18 +103,18 @@ EndSelection:{3}
 </body>
 </html>
 ";
-            // Braces in the HTML are doubled so string.Format only fills the header placeholders.
-            string formattedClipboardRecovery = 
-                clipboardForm + html.Replace("{","{{").Replace("}", "}}");
+            // The offsets are ten digits wide, so the header is as long with any numbers, and they
+            // count the UTF-8 bytes that the clipboard holds.
+            int headerLength = string.Format(clipboardForm, 0, 0, 0, 0).Length;
+            Func<int, int> offset = (i) => headerLength + Encoding.UTF8.GetByteCount(html.Substring(0, i));
 
-            // Offsets are taken from the escaped string; the end offsets add the tag length, 7 for
-            // "</html>" and 8 for "</table>".
-            str = string.Format(formattedClipboardRecovery, 
-                formattedClipboardRecovery.IndexOf("<!DOCTYPE>"),
-                formattedClipboardRecovery.LastIndexOf("</html>") + 7,
-                formattedClipboardRecovery.IndexOf("<table>"),
-                formattedClipboardRecovery.LastIndexOf("</table>") + 8
-                );
+            // The end offsets add the tag length, 7 for "</html>" and 8 for "</table>".
+            str = string.Format(clipboardForm, 
+                offset(html.IndexOf("<!DOCTYPE>")),
+                offset(html.LastIndexOf("</html>") + 7),
+                offset(html.IndexOf("<table>")),
+                offset(html.LastIndexOf("</table>") + 8)
+                ) + html;
         }
 
         public override void Transform(ref string str)

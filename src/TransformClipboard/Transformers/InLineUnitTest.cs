@@ -68,9 +68,8 @@ namespace TransformClipboard.Transformers
             {
                 TransformerName = transformer?.Name;
 
-                // An exact match passes even when an exception was recorded, since the exact
-                // comparison runs before the error check.
-                if (Expected == Actual)
+                // An exact match passes unless an exception was recorded.
+                if (Expected == Actual && !Error)
                 {
                     Result = TestResult.PASS;
                     return;
@@ -196,7 +195,7 @@ namespace TransformClipboard.Transformers
                 transformer.Transform(ref input);
                 retVal.Expected = expected;
                 // Actual is assigned only after Transform returns, so on an exception both stay
-                // empty and the result counts as a pass.
+                // empty and the recorded error decides the result.
                 retVal.Actual = input;
             }
             catch (Exception outer)

@@ -84,9 +84,10 @@ namespace TransformClipboard.Transformers
                 bool hasOptionalPunctuation =
                     !string.IsNullOrWhiteSpace(optionalPunctuation);
 
-                // end the work if there is end punctuation and we are configured to have sntence end punctuation
+                // end the work if there is end punctuation and we are configured to have sntence end punctuation;
+                // a run such as a period and a quote ends the sentence when each mark does
                 if (hasOptionalPunctuation &&
-                    hasSENTENCE_END_PUNCTUATION && SENTENCE_END_PUNCTUATION.Contains(optionalPunctuation))
+                    hasSENTENCE_END_PUNCTUATION && optionalPunctuation.All(c => SENTENCE_END_PUNCTUATION.Contains(c)))
                     continue;
 
                 bool isMidSentencePunctuation =

@@ -63,7 +63,7 @@ namespace TransformClipboard.Transformers
         if ((o != null) && o.ContainsKey("pipeline"))
         {
           var ja = o["pipeline"];
-          if (ja != null)
+          if (ja != null && ja.Type != Newtonsoft.Json.Linq.JTokenType.Null)
           {
             str = JsonConvert.SerializeObject(ja, settings);
           }

@@ -30,7 +30,7 @@ namespace TransformClipboard.Transformers
     {
         /// <summary>
         /// Input containing both "@" and "." is treated as an email address and gets a mailto link
-        /// whatever formatMask is. {0} is the HTML-encoded href; {1} is the visible text.
+        /// whatever formatMask is. {0} is the HTML-encoded href; {1} is the HTML-encoded visible text.
         /// </summary>
         public static string TransformHref(string str, string formatMask)
         {
@@ -43,7 +43,7 @@ namespace TransformClipboard.Transformers
             {
                 str = string.Format("<a href=\"mailto:{0}\">{1}</a>",
                     HttpUtility.HtmlEncode(str),
-                    str
+                    HttpUtility.HtmlEncode(str)
                     );
             }
             else
@@ -52,7 +52,7 @@ namespace TransformClipboard.Transformers
                 // keeps the full address.
                 str = string.Format(formatMask,
                     HttpUtility.HtmlEncode(str),
-                    (str.Length > 100) ? "Link" : str
+                    HttpUtility.HtmlEncode((str.Length > 100) ? "Link" : str)
                     );
             }
 

@@ -208,9 +208,12 @@ namespace Toolkit
                 sbMsg.AppendLine();
             }   //  if
 
-            // Message is a composite format string, so a literal brace in it throws unless
-            // escaped; that error is swallowed per subscriber.
-            sbMsg.AppendFormat(message, args);
+            // Message is a composite format string only when arguments are given, so text such
+            // as an exception's is taken as it is, braces and all.
+            if (args != null && args.Length > 0)
+                sbMsg.AppendFormat(message, args);
+            else
+                sbMsg.Append(message);
             sbMsg.AppendLine();
 
             return sbMsg.ToString();

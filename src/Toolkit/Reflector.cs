@@ -119,7 +119,8 @@ namespace Toolkit
                 {
                     lock (LOCK_OBJECT)
                     {
-                        return _AllAssembly.ToArray();
+                        // ClearCache may have run since the check above; the list is then rebuilt.
+                        return _AllAssembly != null ? _AllAssembly.ToArray() : AllAssembly;
                     }   //  lock
                 }   //  else
             }   //  get
@@ -151,7 +152,8 @@ namespace Toolkit
                 {
                     lock (LOCK_OBJECT)
                     {
-                        return _AllType.ToArray();
+                        // ClearCache may have run since the check above; the list is then rebuilt.
+                        return _AllType != null ? _AllType.ToArray() : AllExportedTypes;
                     }   //  lock
                 }   //  else
             }   //  get
@@ -408,11 +410,13 @@ namespace Toolkit
 
         public static Dictionary<string, T[]> GetNamedPropertyAttributesByTag<T>(Type target_class) where T : Attribute
         {
-            // Overloaded methods share a name, and ToDictionary throws on the duplicate key.
+            // Overloaded methods share a name, so the attributes of all members of one name are
+            // joined under it.
             return GetAttributesByTag<T>(target_class)
+                .GroupBy((kvp) => kvp.Key.Name)
                 .ToDictionary(
-                    (kvp) => kvp.Key.Name,
-                    (kvp) => kvp.Value
+                    (g) => g.Key,
+                    (g) => g.SelectMany((kvp) => kvp.Value).ToArray()
                 );
         }   //  func: GetNamedPropertyAttributesByTag
     }   //  class

@@ -45,14 +45,16 @@ namespace Toolkit
 		}
 
 		/// <summary>
-		/// An empty element, or one that cannot be read past, leaves the dictionary unchanged.
+		/// An empty element, or one that cannot be read past, leaves the dictionary unchanged; the
+		/// reader still moves past an empty element.
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
 			var keySer = this.keySer;
 			var valSer = this.valSer;
 
-			if (reader.IsEmptyElement || !reader.Read())
+			var isEmptyElement = reader.IsEmptyElement;
+			if (!reader.Read() || isEmptyElement)
 			{
 				return;
 			}

@@ -71,8 +71,8 @@ namespace Toolkit
 		public static void AppendOriginalQuery(ref string str, string original)
 		{
 			// Wraps the original in a block comment with a marker line, which RemoveOriginalQuery
-			// looks for.
-			str = str + NL + NL + @"/*" + NL + @"-- Original Query --" + NL + NL + original + NL + @"*/";
+			// looks for. Comment markers in the original are split, so only the wrapper's close it.
+			str = str + NL + NL + @"/*" + NL + @"-- Original Query --" + NL + NL + original.Replace("/*", "/ *").Replace("*/", "* /") + NL + @"*/";
 		}
 
 		public static void RemoveOriginalQuery(ref string str)

@@ -28,9 +28,10 @@ namespace TransformClipboard
 
       DataContext = VM = new MainWindowVM(DebugVisible);
       helpHelper = new HelpHelper(VM);
-      VM.Subscribe(Toolkit.Alerter.AlertType.Info, (s, p) => { MessageBox.Show(this, String.Format(s, p), "Info", MessageBoxButton.OK, MessageBoxImage.Asterisk); }, Toolkit.Alerter.AlertOptions.None);
-      VM.Subscribe(Toolkit.Alerter.AlertType.Warn, (s, p) => { MessageBox.Show(this, String.Format(s, p), "Warn", MessageBoxButton.OK, MessageBoxImage.Exclamation); });
-      VM.Subscribe(Toolkit.Alerter.AlertType.Error, (s, p) => { MessageBox.Show(this, String.Format(s, p), "Error", MessageBoxButton.OK, MessageBoxImage.Hand); });
+      // Alerts arrive already formatted, so their text is shown as it is.
+      VM.Subscribe(Toolkit.Alerter.AlertType.Info, (s, p) => { MessageBox.Show(this, s, "Info", MessageBoxButton.OK, MessageBoxImage.Asterisk); }, Toolkit.Alerter.AlertOptions.None);
+      VM.Subscribe(Toolkit.Alerter.AlertType.Warn, (s, p) => { MessageBox.Show(this, s, "Warn", MessageBoxButton.OK, MessageBoxImage.Exclamation); });
+      VM.Subscribe(Toolkit.Alerter.AlertType.Error, (s, p) => { MessageBox.Show(this, s, "Error", MessageBoxButton.OK, MessageBoxImage.Hand); });
       Topmost = TopMostDefault;
       // The view model is disposed on every close, including the Exit and Apply paths that go
       // through DoQuit.

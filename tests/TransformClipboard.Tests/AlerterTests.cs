@@ -77,6 +77,11 @@ namespace TransformClipboard.Tests
             Assert.Single(error);
             Assert.StartsWith("[Error] ", error[0]);
             Assert.Equal(2, all.Count);
+
+            // Exception text is not a format string: its braces reach the subscriber as they are.
+            alerter.Exception(new FormatException("Input string {0} was not in a correct format."));
+            Assert.Equal(2, error.Count);
+            Assert.Contains("Input string {0} was not in a correct format.", error[1]);
         }
     }
 }

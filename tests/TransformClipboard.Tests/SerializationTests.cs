@@ -33,6 +33,13 @@ namespace TransformClipboard.Tests
             {
                 Assert.Equal(formats, tools.Deserialize(tools.Serialize(formats), null));
             }
+            // An empty dictionary inside another is written as a self-closing element, and reading
+            // goes on past it.
+            var nested = new SerializableDictionary<string, SerializableDictionary<string, int>> { { "none", new SerializableDictionary<string, int>() }, { "one", counts } };
+            var xml = new XmlSerializationTools<SerializableDictionary<string, SerializableDictionary<string, int>>>();
+            var read = xml.Deserialize(xml.Serialize(nested), null);
+            Assert.Empty(read["none"]);
+            Assert.Equal(counts, read["one"]);
         }
 
         [Fact]

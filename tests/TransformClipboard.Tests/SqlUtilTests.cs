@@ -28,6 +28,13 @@ namespace TransformClipboard.Tests
 
             SqlUtil.RemoveOriginalQuery(ref str);
             Assert.Equal("SELECT a FROM t FETCH FIRST 5 ROWS ONLY", str);
+
+            // A block comment in the original neither ends the wrapper nor stops its removal.
+            SqlUtil.AppendOriginalQuery(ref str, "SELECT TOP 5 a /* the a */ FROM t");
+            Assert.EndsWith("FROM t" + SqlUtil.NL + "*/", str);
+            Assert.Equal(1, str.Split(new[] { "*/" }, System.StringSplitOptions.None).Length - 1);
+            SqlUtil.RemoveOriginalQuery(ref str);
+            Assert.Equal("SELECT a FROM t FETCH FIRST 5 ROWS ONLY", str);
         }
     }
 }

@@ -59,7 +59,8 @@ namespace ClipboardAssist
         }        
 
         /// <summary>
-        /// Overridden - Unregister this windows from the clipboard chain
+        /// Overridden - Unregister this windows from the clipboard chain, then release the window
+        /// and the control on the thread that owns them
         /// </summary>
         /// <param name="disposing"></param>
         protected override void Dispose(bool disposing)
@@ -73,11 +74,13 @@ namespace ClipboardAssist
                         // Hands our successor to the window before us, so the chain stays intact
                         // once this window is gone.
                         ChangeClipboardChain(this.Handle, nextClipboardViewer);
+                        base.Dispose(disposing);
                     }));
                 }
                 else
                 {
                     ChangeClipboardChain(this.Handle, nextClipboardViewer);
+                    base.Dispose(disposing);
                 }
             }
             catch (Exception e)

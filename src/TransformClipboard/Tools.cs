@@ -30,28 +30,28 @@ namespace TransformClipboard
             // Maps each listed character to a plain space, one character for one, so the string
             // length never changes.
             return (txt ?? "")
-                .Replace('Š', ' ')
-                .Replace('坠', ' ')
-                .Replace('慘', ' ')
-                .Replace('膒', ' ')
-                .Replace('膓', ' ')
-                .Replace('膔', ' ')
-                .Replace('膕', ' ')
-                .Replace('膖', ' ')
-                .Replace('膗', ' ')
-                .Replace('膘', ' ')
-                .Replace('膙', ' ')
-                .Replace('舀', ' ')
-                .Replace('舁', ' ')
-                .Replace('舂', ' ')
-                .Replace('舃', ' ')
-                .Replace('舄', ' ')
-                .Replace('舅', ' ')
-                .Replace('船', ' ')
-                .Replace('芇', ' ')
-                .Replace('芈', ' ')
-                .Replace('⊈', ' ')
-                .Replace('剹', ' ');
+                .Replace('\u00A0', ' ')
+                .Replace('\u1680', ' ')
+                .Replace('\u180E', ' ')
+                .Replace('\u2000', ' ')
+                .Replace('\u2001', ' ')
+                .Replace('\u2002', ' ')
+                .Replace('\u2003', ' ')
+                .Replace('\u2004', ' ')
+                .Replace('\u2005', ' ')
+                .Replace('\u2006', ' ')
+                .Replace('\u2007', ' ')
+                .Replace('\u2008', ' ')
+                .Replace('\u2009', ' ')
+                .Replace('\u200A', ' ')
+                .Replace('\u200B', ' ')
+                .Replace('\u200C', ' ')
+                .Replace('\u200D', ' ')
+                .Replace('\u202F', ' ')
+                .Replace('\u205F', ' ')
+                .Replace('\u2060', ' ')
+                .Replace('\u3000', ' ')
+                .Replace('\uFEFF', ' ');
         }
 
         public static string NormalizeNewLines(string txt)
@@ -64,9 +64,9 @@ namespace TransformClipboard
                 .Replace("\r", "\n")
                 .Replace(Convert.ToChar(0x11), '\n') // [RegEx]: \x11 or Char(17)
                 .Replace(Convert.ToChar(0x12), '\n') // [RegEx]: \x12 or Char(18)
-                .Replace('ĳ', '\n')
-                .Replace('舲', '\n')
-                .Replace('舳', '\n');
+                .Replace('\u0085', '\n')
+                .Replace('\u2028', '\n')
+                .Replace('\u2029', '\n');
         }
 
         public static string UnescapePseudoEscapeSequences(string input, bool enabled)

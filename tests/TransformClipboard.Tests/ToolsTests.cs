@@ -50,6 +50,14 @@ namespace TransformClipboard.Tests
         }
 
         [Fact]
+        public void UnicodeSpacesAndLineBreaksBecomePlainOnes()
+        {
+            // Other characters, such as the CJK \u8239, stay as they are.
+            Assert.Equal("a b c \u8239", Tools.NormalizeSpaces("a\u00A0b\u3000c\u2009\u8239"));
+            Assert.Equal("a\nb\nc\u8232", Tools.NormalizeNewLines("a\u2028b\r\nc\u8232"));
+        }
+
+        [Fact]
         public void CompileDateIsTheDayTheAssemblyWasBuilt()
         {
             var assembly = typeof(Tools).Assembly;

@@ -390,7 +390,7 @@ View help for more details.".Replace("\n", " ").Replace("\r", " ").Trim();
 
         public void HandleDroppedTextFiles(Window parent, string[] fullFilePaths)
         {
-            bool bUpdateInPlace = true;
+            bool bWriteNewFile = true;
             if (fullFilePaths.Length == 0)
             {
                 Warn("Unknown drop type, or no valid files in the drop.");
@@ -442,7 +442,7 @@ If you choose to have no backup, click ""Overwrite"" to you continue at your own
                     }
                     // Reaching this line means both modals returned Overwrite. Clearing the flag
                     // makes the write loop below reuse each source path.
-                    bUpdateInPlace = false;
+                    bWriteNewFile = false;
                 }
             }
             catch (Exception ex)
@@ -483,7 +483,7 @@ If you choose to have no backup, click ""Overwrite"" to you continue at your own
                         // confirmation, and then the source path itself is written. For example,
                         // "C:\a\notes.txt" becomes "C:\a\notes_tranformed.txt" unless the user
                         // confirmed Overwrite.
-                        if (bUpdateInPlace)
+                        if (bWriteNewFile)
                         {
                             writeFilePath = Path.Combine
                             (

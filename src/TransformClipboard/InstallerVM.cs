@@ -116,14 +116,14 @@ namespace TransformClipboard
                 try
                 {
                     Log("Deleting folder: {0}", folder);
-                    // Despite the name, these are the extensions to keep. A file is deleted only
+                    // These are the extensions to keep. A file is deleted only
                     // when its extension is not in this list, compared without dot, spaces or
                     // case, so ".JSON" and "json" both protect a file.
-                    var deleteExtensions = ignoreExtensions.Select(s => s.Trim(new char[] { '.' }).Trim().ToLower()).ToArray();
+                    var keepExtensions = ignoreExtensions.Select(s => s.Trim(new char[] { '.' }).Trim().ToLower()).ToArray();
                     foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
                     {
                         var ext = Path.GetExtension(file).ToLower().Trim(new char[] { '.' }).Trim();
-                        if (!deleteExtensions.Contains(ext))
+                        if (!keepExtensions.Contains(ext))
                         {
                             FileUtils.TryDelete(file);
                         }
@@ -237,12 +237,12 @@ namespace TransformClipboard
 
             var p = Process.Start(psi);
 
-            string createLine = "";
+            string outputLine = "";
             // Standard output is drained before WaitForExit, so a full output pipe cannot block
             // the child while this thread waits for it.
-            while ((createLine = p.StandardOutput.ReadLine()) != null)
+            while ((outputLine = p.StandardOutput.ReadLine()) != null)
             {
-                Log(createLine);
+                Log(outputLine);
             }
 
             p.WaitForExit();
@@ -251,10 +251,10 @@ namespace TransformClipboard
             if (result != 0)
             {
                 Log("Unexpected results from REGASM.EXE.");
-                createLine = "";
-                while ((createLine = p.StandardError.ReadLine()) != null)
+                outputLine = "";
+                while ((outputLine = p.StandardError.ReadLine()) != null)
                 {
-                    Log(createLine);
+                    Log(outputLine);
                 }
             }
             else

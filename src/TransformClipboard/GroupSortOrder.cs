@@ -92,7 +92,7 @@ namespace TransformClipboard
             }
 
             // default
-            var COUNT = 1;
+            var lastSortOrder = 1;
             var tDeser = new XmlSerializationTools<GroupSortOrder[]>();
             GroupSortOrder[] groups = tDeser.Deserialize(groupFile, new GroupSortOrder[] { });
 
@@ -108,7 +108,7 @@ namespace TransformClipboard
                         // Groups in the file without a sort order are numbered from 2 in file
                         // order; for example, three such groups get 2, 3 and 4. Colours from the
                         // file are replaced with black.
-                        g.SortOrder = ++COUNT;
+                        g.SortOrder = ++lastSortOrder;
                     }
                     g.ForeColor = Colors.Black;
                     dict[Tools.NormalizeString(g.Code)] = g;

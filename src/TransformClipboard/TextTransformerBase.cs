@@ -261,7 +261,7 @@ namespace TransformClipboard
       // Without spacers, the sorted list is returned as it is.
       if (!include_spacers) { return list.ToArray(); }
 
-      var list2 = new List<TextTransformerBase>();
+      var spacedList = new List<TextTransformerBase>();
       var lastcode = "";
 
       foreach (var sortItem in list)
@@ -270,13 +270,13 @@ namespace TransformClipboard
         // sorted by group first.
         if (lastcode != sortItem.GroupCode)
         {
-          list2.Add(new ListSeperatorTransformer(sortItem.Group));
+          spacedList.Add(new ListSeperatorTransformer(sortItem.Group));
           lastcode = sortItem.GroupCode;
         }
-        list2.Add(sortItem);
+        spacedList.Add(sortItem);
       }
 
-      return list2;
+      return spacedList;
     }
 
     private static List<TextTransformerBase> ReflecedTransformers()

@@ -29,24 +29,24 @@ namespace TransformClipboard.Transformers
             Regex sel = new Regex(@"(\bselect\s+)",
                 RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
-            var m1 = toplimit.Match(str);
-            var m2 = ur.Match(str);
-            var m3 = sel.Match(str);
+            var topLimitMatch = toplimit.Match(str);
+            var readOnlyMatch = ur.Match(str);
+            var selectMatch = sel.Match(str);
 
-            if (m1 != null && m1.Success)
+            if (topLimitMatch != null && topLimitMatch.Success)
             {
                 // For example "FETCH FIRST 10 ROWS ONLY" is removed and "SELECT" becomes "SELECT
                 // TOP 10 ", but only on the first SELECT.
-                str = str.Replace(m1.Value, "");
-                if (m3 != null && m3.Success)
+                str = str.Replace(topLimitMatch.Value, "");
+                if (selectMatch != null && selectMatch.Success)
                 {
-                    str = sel.Replace(str, "$1 TOP " + m1.Groups[1].Value + " ", 1);
+                    str = sel.Replace(str, "$1 TOP " + topLimitMatch.Groups[1].Value + " ", 1);
                 }
             }
 
-            if (m2 != null && m2.Success)
+            if (readOnlyMatch != null && readOnlyMatch.Success)
             { 
-                str = str.Replace(m2.Value, "");
+                str = str.Replace(readOnlyMatch.Value, "");
                 // WITH UR and FOR READ ONLY are represented by a read-uncommitted isolation level
                 // set before the query.
                 str = "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED;" + NL + NL + str;

@@ -27,19 +27,19 @@ namespace TransformClipboard.Transformers
             Regex top_limit = new Regex(@"\bselect\s+(top\s+(\d+))\s+",
                 RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
-            var m1 = no_lock.Match(str);
-            var m2 = top_limit.Match(str);
+            var noLockMatch = no_lock.Match(str);
+            var topLimitMatch = top_limit.Match(str);
 
-            if (m2 != null && m2.Success)
+            if (topLimitMatch != null && topLimitMatch.Success)
             {
                 // Replace the "top X" with the DB2 limit clause.
                 str = top_limit.Replace(str, "SELECT ", 1);
                 // Trailing semicolons and whitespace are removed so the FETCH clause ends the
                 // statement.
-                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + Environment.NewLine + " FETCH FIRST " + m2.Groups[2].Value + " ROWS ONLY ";
+                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + Environment.NewLine + " FETCH FIRST " + topLimitMatch.Groups[2].Value + " ROWS ONLY ";
             }
 
-            if (m1 != null && m1.Success)
+            if (noLockMatch != null && noLockMatch.Success)
             {
                 str = no_lock.Replace(str, "", 1);
                 // This runs after the TOP handling, so WITH UR is placed after any FETCH FIRST

@@ -36,7 +36,7 @@ namespace TransformClipboard.Transformers
                 str = top_limit.Replace(str, "SELECT ", 1);
                 // Trailing semicolons and whitespace are removed so the FETCH clause ends the
                 // statement.
-                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + Environment.NewLine + " FETCH FIRST " + topLimitMatch.Groups[2].Value + " ROWS ONLY ";
+                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + NL + " FETCH FIRST " + topLimitMatch.Groups[2].Value + " ROWS ONLY ";
             }
 
             if (noLockMatch != null && noLockMatch.Success)
@@ -44,7 +44,7 @@ namespace TransformClipboard.Transformers
                 str = no_lock.Replace(str, "", 1);
                 // This runs after the TOP handling, so WITH UR is placed after any FETCH FIRST
                 // clause.
-                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + Environment.NewLine + " WITH UR FOR READ ONLY ";
+                str = str.TrimEnd(' ', '\r', '\n', '\t', ';') + NL + " WITH UR FOR READ ONLY ";
             }
             Toolkit.SqlUtil.ReplaceQuotedTextToOrdinalCollection(ref str, stringContents);
             Toolkit.SqlUtil.AppendOriginalQuery(ref str, orig);

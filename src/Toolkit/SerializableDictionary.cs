@@ -50,9 +50,6 @@ namespace Toolkit
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
-			var keySer = this.keySer;
-			var valSer = this.valSer;
-
 			var isEmptyElement = reader.IsEmptyElement;
 			if (!reader.Read() || isEmptyElement)
 			{
@@ -92,9 +89,6 @@ namespace Toolkit
 
 		public void WriteXml(XmlWriter writer)
 		{
-			var keySer = this.keySer;
-			var valSer = this.valSer;
-
 			if (IncludeRoot)
 				writer.WriteStartElement(ROOT);
 

@@ -140,8 +140,7 @@ namespace TransformClipboard
       set
       {
         // Collapsing the row to zero height hides the debug pane while keeping its layout slot.
-        var d_row = (RowDefinition)FindName("DebugRow");
-        d_row.Height = value ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
+        DebugRow.Height = value ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
         _DebugVisible = value;
       }
     }

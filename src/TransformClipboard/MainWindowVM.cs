@@ -245,7 +245,7 @@ namespace TransformClipboard
             if (DebugMode)
             {
                 DebugAndFrillsMode = true;
-                this.Subscribe(Alerter.AlertType.Debug, (Alerter.AlertDelegate)DebugTextAppend);
+                this.Subscribe(Alerter.AlertType.Debug, DebugTextAppend);
                 Debug("Loading");
             }
             // Selection changes and clipboard changes both just re-raise Preview, which recomputes

@@ -24,9 +24,7 @@ namespace TransformClipboard
             // A dialog with no buttons could never be closed from the button bar, so a lone Cancel
             // is supplied.
             if (buttons == null || buttons.Length == 0)
-                buttons = new[] { ConfirmationModalAction.Cancel }
-
-            ;
+                buttons = new[] { ConfirmationModalAction.Cancel };
             AddButtons(buttons);
             // Plain text is turned into HTML: its markup characters are encoded, a blank line (two
             // newlines) becomes a paragraph break and any remaining newline, CR or LF a line
@@ -183,8 +181,7 @@ namespace TransformClipboard
             retVal.BorderThickness = new Thickness(1);
             retVal.Margin = new Thickness(10, 0, 10, 0);
             // IsForward travels in the Tag dictionary so the click handler can rebuild the result.
-            retVal.Tag = new Dictionary<string, object>() { { "IsForward", IsForward } }
-            ;
+            retVal.Tag = new Dictionary<string, object>() { { "IsForward", IsForward } };
             if (ForeColor != null)
                 retVal.Foreground = new SolidColorBrush(ForeColor.Value);
 

@@ -425,14 +425,14 @@ namespace TransformClipboard
 
             if (TargetFolderExists)
             {
-                var regPath = new DirectoryInfo(TargetFolder).Parent;
+                var parentFolder = new DirectoryInfo(TargetFolder).Parent;
 
                 // Files ending in .json or .xml are kept so custom transformers survive. The
                 // shared parent folder is removed only once it is empty.
                 AggressiveDelete(TargetFolder, DELETE_IGNORE_EXTENSIONS);
-                if(regPath.Exists && regPath.GetFileSystemInfos().Length == 0)
+                if(parentFolder.Exists && parentFolder.GetFileSystemInfos().Length == 0)
                 {
-                    AggressiveDelete(regPath.FullName, DELETE_IGNORE_EXTENSIONS);
+                    AggressiveDelete(parentFolder.FullName, DELETE_IGNORE_EXTENSIONS);
                 }
             }
             StartExplorer();

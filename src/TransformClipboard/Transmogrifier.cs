@@ -480,25 +480,25 @@ namespace TransformClipboard
 		{
 			// Join resulting cells
 
-			string lineSplitStr = UnescapeInputString(LineJoinString) ?? string.Empty;
-			string colSplitStr = UnescapeInputString(ColJoinString) ?? string.Empty;
+			string lineJoinStr = UnescapeInputString(LineJoinString) ?? string.Empty;
+			string colJoinStr = UnescapeInputString(ColJoinString) ?? string.Empty;
 
 			if (Gridify)
 			{
-				if (string.IsNullOrEmpty(lineSplitStr))
+				if (string.IsNullOrEmpty(lineJoinStr))
 				{
-					lineSplitStr = Environment.NewLine;
+					lineJoinStr = Environment.NewLine;
 				}
 
-				if (string.IsNullOrEmpty(colSplitStr))
+				if (string.IsNullOrEmpty(colJoinStr))
 				{
-					colSplitStr = TAB;
+					colJoinStr = TAB;
 				}
 			}
 
-			Debug("Joining On: Row: \"{0}\", Col: \"{1}\".", lineSplitStr, colSplitStr);
+			Debug("Joining On: Row: \"{0}\", Col: \"{1}\".", lineJoinStr, colJoinStr);
 
-			return string.Join(lineSplitStr, cells.Select(row => string.Join(colSplitStr, row)));
+			return string.Join(lineJoinStr, cells.Select(row => string.Join(colJoinStr, row)));
 		}
 
 		private void Step_XSLTTranform(ref string str)

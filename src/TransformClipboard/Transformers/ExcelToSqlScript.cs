@@ -40,7 +40,7 @@ namespace TransformClipboard.Transformers
             if (string.IsNullOrWhiteSpace(str)) return;
             string column_selector_tmpl = " ," + col_sep;
 
-            int insert_count = 0;
+            int unnamed_column_count = 0;
             StringBuilder sql = new StringBuilder();
             // Single quotes are doubled before splitting so every cell can be emitted as a T-SQL
             // string literal.
@@ -49,7 +49,7 @@ namespace TransformClipboard.Transformers
             // Blank headers become COL1, COL2 and so on; the counter only advances for blank
             // headers. Names keep their single quotes and escape a closing bracket.
             var headers = split[0].Split('\t').Select(s => string.Format("[{0}]",
-                !string.IsNullOrEmpty(s) ? s.Trim().Replace("''", "'").Replace("]", "]]") : string.Format("COL{0}", ++insert_count)
+                !string.IsNullOrEmpty(s) ? s.Trim().Replace("''", "'").Replace("]", "]]") : string.Format("COL{0}", ++unnamed_column_count)
                 )).ToArray();
 
             var hcount = headers.Count();
